@@ -158,18 +158,18 @@ namespace Example
             return false;
         }
 
+        private static string Format(Vector3 position) => $"({position.x:0.##}, {position.y:0.##}, {position.z:0.##})";
+
         private void PrintStatus()
         {
-            Vector3 position = this.body.transform.position;
-            this.output.WriteLine($"mage at ({position.x:0.##}, {position.y:0.##}, {position.z:0.##}), air control {this.body.characterMotor.airControl:0.##}, sprinting {this.body.isSprinting}");
+            this.output.WriteLine($"mage at {Format(this.body.transform.position)}, air control {this.body.characterMotor.airControl:0.##}, sprinting {this.body.isSprinting}");
             this.output.WriteLine("buffs: " + string.Join(", ", this.body.activeBuffsList.Select(buff => BuffCatalog.GetBuffDef(buff).name
                 + string.Concat(this.body.timedBuffs.Where(timedBuff => timedBuff.buffIndex == buff).Select(timedBuff => $" ({timedBuff.timer:0.##} s left)")))));
             this.output.WriteLine(string.Join(", ", this.body.gameObject.GetComponents<EntityStateMachine>().Select(stateMachine => $"{stateMachine.customName}: {stateMachine.state.GetType().Name}"
                 + (stateMachine.state is Flamethrower flamethrower ? $" (range {flamethrower.maxDistance:0.##}, effect scale {flamethrower.flamethrowerEffectPrefab.transform.localScale.z:0.##})" : ""))));
             foreach (HealthComponent enemy in this.enemies)
             {
-                Vector3 enemyPosition = enemy.transform.position;
-                this.output.WriteLine($"{enemy.gameObject.name} at ({enemyPosition.x:0.##}, {enemyPosition.y:0.##}, {enemyPosition.z:0.##}): health {enemy.health:0.##}, hits taken: "
+                this.output.WriteLine($"{enemy.gameObject.name} at {Format(enemy.transform.position)}: health {enemy.health:0.##}, hits taken: "
                     + string.Join(", ", enemy.damageTaken.GroupBy(damageInfo => damageInfo.damageType).Select(hits => $"{hits.Count()} {hits.Key}")));
             }
             foreach (ProjectileController projectile in this.Projectiles)
