@@ -4,7 +4,6 @@ using System.Linq;
 using EntityStates;
 using EntityStates.Mage.Weapon;
 using Example;
-using IceSpear2.IceSpear2States;
 using RoR2;
 using RoR2.Projectile;
 using Xunit;
@@ -29,7 +28,11 @@ namespace Tests
 
         private CharacterBody Body => this.session.body;
 
-        private EntityState Weapon => EntityStateMachine.FindByCustomName(this.Body.gameObject, "Weapon").state;
+        private EntityStateMachine WeaponMachine => EntityStateMachine.FindByCustomName(this.Body.gameObject, "Weapon");
+
+        private EntityState Weapon => this.WeaponMachine.state;
+
+        private bool SpearEffectLeft => UnityEngine.Object.FindObjectsOfType<UnityEngine.Transform>().Any(transform => transform.gameObject.name == "mageIceSpearEffectClone(Clone)");
 
         private void Run(params string[] lines)
         {
@@ -173,8 +176,13 @@ namespace Tests
             Assert.Equal(new[] { DamageType.Generic, DamageType.Generic, DamageType.Freeze2s }, spears.Select(spear => spear.damageType));
             Assert.All(spears, spear => Assert.Equal(102, spear.damage, 0.01));
             Assert.All(spears, spear => Assert.Equal(150f, spear.GetComponent<ProjectileSimple>().velocity));
-            Assert.False(ChargeIceSpear2.chargeEffectInstance || ChargeIceSpear2.chargeEffectInstance1 || ChargeIceSpear2.chargeEffectInstance2);
+            Assert.False(this.SpearEffectLeft);
             Assert.IsType<Idle>(this.Weapon);
+            // A stun sets the weapon machine to Idle, as the game does: the charge's effects go with it.
+            this.Run("press skill2", "wait 1");
+            Assert.True(this.SpearEffectLeft);
+            this.WeaponMachine.SetNextState(new Idle());
+            Assert.False(this.SpearEffectLeft);
         }
 
         [Theory]

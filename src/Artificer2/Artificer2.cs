@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using R2API;
 using R2API.Utils;
@@ -27,18 +28,18 @@ namespace Artificer2
     public class Artificer2 : BaseUnityPlugin
     {
         float fireboltVelocity = 120;
-        private bool flamethrowerOn;
+        private HashSet<CharacterBody> flamethrowerOn = new HashSet<CharacterBody>();
 
         private BuffIndex airDodgeONBuffIndex;
         private BuffIndex airDodgeCDBuffIndex;
 
         private float previousAirControl = 0.25f;
 
-        private float moveSpeedStat;
+        private Dictionary<CharacterBody, float> moveSpeedStat = new Dictionary<CharacterBody, float>();
 
         private float airDodgeDudration = 1f;
         private float airDodgeCooldown = 2f;
-        private float airDodgeTimer;
+        private Dictionary<CharacterBody, float> airDodgeTimer = new Dictionary<CharacterBody, float>();
 
         public static GameObject airDodgeReadyEffect;
 
@@ -77,7 +78,7 @@ namespace Artificer2
                 CharacterBody characterBody = self.outer.commonComponents.characterBody;
                 self.maxDistance = 30f;
                 // The jetpack hook reads this to keep from forcing sprint while flames are firing.
-                flamethrowerOn = true;
+                flamethrowerOn.Add(characterBody);
                 float maxModifiedDistance = 80f;
                 float attackSpeedCap = 0.15f;
                 // Each 0.15 of attack speed above the base 1.0 counts as one step; below 1.0 the
@@ -104,7 +105,7 @@ namespace Artificer2
             {
                 orig(self);
                 // Cleared after orig so the flag stays set for the whole of the base exit logic.
-                flamethrowerOn = false;
+                flamethrowerOn.Remove(self.outer.commonComponents.characterBody);
             };
         }
 
@@ -120,7 +121,7 @@ namespace Artificer2
                 CharacterBody characterBody = self.outer.commonComponents.characterBody;
                 // Move speed is sampled once here, when the jetpack starts, and the dash in
                 // FixedUpdate reuses that value.
-                moveSpeedStat = characterBody.moveSpeed;
+                moveSpeedStat[characterBody] = characterBody.moveSpeed;
 
 
                 // A dash starts only when neither the active buff nor the cooldown debuff is
@@ -133,13 +134,13 @@ namespace Artificer2
                     characterBody.GetComponent<CharacterMotor>().airControl = 1;
                     // The timer covers the dash and then the cooldown: 1 + 2 = 3 seconds. The dash
                     // runs while the timer is 3 down to 2.
-                    airDodgeTimer = airDodgeDudration + airDodgeCooldown;
+                    airDodgeTimer[characterBody] = airDodgeDudration + airDodgeCooldown;
                 }
 
                 orig(self);
                 // Sprint is forced on only when the special input is not held, the flamethrower is
                 // not on, and the body is not already sprinting.
-                if (!self.outer.commonComponents.characterBody.inputBank.skill4.down && !flamethrowerOn && !self.outer.commonComponents.characterBody.isSprinting)
+                if (!self.outer.commonComponents.characterBody.inputBank.skill4.down && !flamethrowerOn.Contains(self.outer.commonComponents.characterBody) && !self.outer.commonComponents.characterBody.isSprinting)
                 {
                     self.outer.commonComponents.characterBody.isSprinting = true;
                 }
@@ -154,24 +155,24 @@ namespace Artificer2
             };
 
             // This hook runs for every body, but only bodies carrying the dash buff do any work.
-            // The timer and the speed are single plugin fields, not values kept per body.
+            // The timer and the speed are kept per body.
             On.RoR2.CharacterBody.FixedUpdate += (orig, self) =>
             {
                 if (self.HasBuff(airDodgeONBuffIndex))
                 {
-                    airDodgeTimer -= Time.fixedDeltaTime;
+                    airDodgeTimer[self] -= Time.fixedDeltaTime;
 
                     // Bodies without an input bank never count past the dash phase, so they keep
                     // the buff.
                     if (self.inputBank)
                     {
                         Vector3 dodgeDirection = self.inputBank.moveVector;
-                        if (airDodgeTimer >= airDodgeCooldown)
+                        if (airDodgeTimer[self] >= airDodgeCooldown)
                         {
                             // The push fades linearly from 3x move speed to zero over the dash.
                             // Halfway, at timer 2.5, it is 3 * 0.5 = 1.5x move speed along the
                             // input direction.
-                            self.GetComponent<CharacterMotor>().rootMotion += 3f * ((airDodgeTimer - airDodgeCooldown) / airDodgeDudration) * dodgeDirection * moveSpeedStat * Time.fixedDeltaTime;
+                            self.GetComponent<CharacterMotor>().rootMotion += 3f * ((airDodgeTimer[self] - airDodgeCooldown) / airDodgeDudration) * dodgeDirection * moveSpeedStat[self] * Time.fixedDeltaTime;
                         }
                         else
                         {

@@ -17,9 +17,9 @@ namespace IceSpear2.IceSpear2States
         private float charge;
         private Animator animator;
         private ChildLocator childLocator;
-        public static GameObject chargeEffectInstance;
-        public static GameObject chargeEffectInstance1;
-        public static GameObject chargeEffectInstance2;
+        public GameObject chargeEffectInstance;
+        public GameObject chargeEffectInstance1;
+        public GameObject chargeEffectInstance2;
         private GameObject defaultCrosshairPrefab;
         public float baseDuration = 1.5f;
         private float minChargeDuration = 0.5f;
@@ -62,12 +62,15 @@ namespace IceSpear2.IceSpear2States
         }
 
         /// <summary>
-        /// The spear effects are left in place on exit. ThrowIceSpear2 picks them up from the
-        /// static fields and removes one per spear fired.
+        /// Spear effects handed to ThrowIceSpear2 stay in place; it removes one per spear fired.
+        /// Any others (an interrupted charge, or a client that does not throw) go with the charge.
         /// </summary>
         public override void OnExit()
         {
             AkSoundEngine.StopPlayingID(this.loopSoundInstanceId);
+            Destroy(chargeEffectInstance);
+            Destroy(chargeEffectInstance1);
+            Destroy(chargeEffectInstance2);
             base.OnExit();
         }
 
@@ -133,9 +136,10 @@ namespace IceSpear2.IceSpear2States
             // Same throw rule as the lightning charge: release after 0.5 s, or full duration.
             if (base.isAuthority && ((!base.IsKeyDownAuthority() && base.fixedAge >= this.minChargeDuration) || base.fixedAge >= this.duration))
             {
-                // Static handoff, because the throw state is constructed without arguments.
-                ThrowIceSpear2.charge = charge;
-                this.outer.SetNextState(new ThrowIceSpear2());
+                // The charge and this character's spear effects are handed to the throw state.
+                ThrowIceSpear2 throwIceSpear2 = new ThrowIceSpear2 { charge = this.charge, chargeEffectInstance = chargeEffectInstance, chargeEffectInstance1 = chargeEffectInstance1, chargeEffectInstance2 = chargeEffectInstance2 };
+                chargeEffectInstance = chargeEffectInstance1 = chargeEffectInstance2 = null;
+                this.outer.SetNextState(throwIceSpear2);
                 return;
             }
         }

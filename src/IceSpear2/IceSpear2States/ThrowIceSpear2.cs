@@ -12,7 +12,7 @@ namespace IceSpear2.IceSpear2States
     /// </summary>
     public class ThrowIceSpear2 : BaseSkillState
     {
-        public static float charge;
+        public float charge;
         private float duration;
         private float baseDuration = 0.5f;
         private float fireDelay = 0.5f;
@@ -23,12 +23,12 @@ namespace IceSpear2.IceSpear2States
         private GameObject muzzleflashEffectPrefab = Resources.Load<GameObject>("prefabs/effects/muzzleflashes/MuzzleflashMageIceLarge");
         public static float damageCoefficient = 8.5f;
         /// <summary>
-        /// Copied when the state is constructed, which happens inside ChargeIceSpear2 just before
-        /// the switch. This captures the effects of the charge that just ended.
+        /// Set by ChargeIceSpear2 when it builds this state: the effects of the charge that just
+        /// ended.
         /// </summary>
-        private GameObject chargeEffectInstance = ChargeIceSpear2.chargeEffectInstance;
-        private GameObject chargeEffectInstance1 = ChargeIceSpear2.chargeEffectInstance1;
-        private GameObject chargeEffectInstance2 = ChargeIceSpear2.chargeEffectInstance2;
+        public GameObject chargeEffectInstance;
+        public GameObject chargeEffectInstance1;
+        public GameObject chargeEffectInstance2;
         private DamageType damageType = DamageType.Generic;
 
         public override void OnEnter()
@@ -89,6 +89,10 @@ namespace IceSpear2.IceSpear2States
 
         public override void OnExit()
         {
+            // Effects left by a throw that ends before its last spear (a stun, a freeze, death) go now.
+            Destroy(chargeEffectInstance);
+            Destroy(chargeEffectInstance1);
+            Destroy(chargeEffectInstance2);
             base.OnExit();
         }
 

@@ -6,6 +6,7 @@ namespace NovaBomb2.NovaBomb2States
     using RoR2.Orbs;
     using RoR2.Skills;
     using UnityEngine;
+    using UnityEngine.Networking;
     using System.Collections.Generic;
 
     /// <summary>
@@ -20,7 +21,7 @@ namespace NovaBomb2.NovaBomb2States
         private float charge;
         private Animator animator;
         private ChildLocator childLocator;
-        public static GameObject chargeEffectInstance;
+        public GameObject chargeEffectInstance;
         private GameObject defaultCrosshairPrefab;
         private const float baseDuration = 1.5f;
         private const float minChargeDuration = 0.5f;
@@ -95,16 +96,18 @@ namespace NovaBomb2.NovaBomb2States
         {
             base.FixedUpdate();
             this.charge = this.CalcCharge();
-            addlightningOrb();
+            // Orbs deal damage, so only the server rolls and queues them.
+            if (NetworkServer.active)
+            {
+                addlightningOrb();
+            }
 
             // Only the authority decides when to throw: on release after 0.5 s, or automatically
             // at full charge.
             if (base.isAuthority && ((!base.IsKeyDownAuthority() && base.fixedAge >= ChargeNovaBomb2.minChargeDuration) || base.fixedAge >= this.duration))
             {
-                // Charge goes through a static field because the throw state is built without
-                // arguments.
-                ThrowNovaBomb2.charge = charge;
-                this.outer.SetNextState(new ThrowNovaBomb2());
+                // The charge is handed to the throw state as it is built.
+                this.outer.SetNextState(new ThrowNovaBomb2 { charge = this.charge });
                 return;
             }
         }

@@ -11,7 +11,7 @@ namespace NovaBomb2.NovaBomb2States
     /// </summary>
     public class ThrowNovaBomb2 : BaseSkillState
     {
-        public static float charge;
+        public float charge;
         private float duration;
         private float baseDuration = 0.5f;
         /// <summary>
