@@ -37,7 +37,7 @@ namespace Artificer2
 
         private Dictionary<CharacterBody, float> moveSpeedStat = new Dictionary<CharacterBody, float>();
 
-        private float airDodgeDudration = 1f;
+        private float airDodgeDuration = 1f;
         private float airDodgeCooldown = 2f;
         private Dictionary<CharacterBody, float> airDodgeTimer = new Dictionary<CharacterBody, float>();
 
@@ -65,13 +65,13 @@ namespace Artificer2
 
         private void BuffSkills()
         {
-            ProjectileSimple Firebolt1 = Resources.Load<GameObject>("prefabs/projectiles/MageFireboltBasic").GetComponent<ProjectileSimple>();
-            ProjectileSimple Firebolt2 = Resources.Load<GameObject>("prefabs/projectiles/MageFirebolt").GetComponent<ProjectileSimple>();
-            ProjectileSimple Lightning = Resources.Load<GameObject>("prefabs/projectiles/MageLightningboltBasic").GetComponent<ProjectileSimple>();
+            ProjectileSimple fireboltBasic = Resources.Load<GameObject>("prefabs/projectiles/MageFireboltBasic").GetComponent<ProjectileSimple>();
+            ProjectileSimple firebolt = Resources.Load<GameObject>("prefabs/projectiles/MageFirebolt").GetComponent<ProjectileSimple>();
+            ProjectileSimple lightningboltBasic = Resources.Load<GameObject>("prefabs/projectiles/MageLightningboltBasic").GetComponent<ProjectileSimple>();
 
-            Firebolt1.velocity = fireboltVelocity;
-            Firebolt2.velocity = fireboltVelocity;
-            Lightning.velocity = fireboltVelocity;
+            fireboltBasic.velocity = fireboltVelocity;
+            firebolt.velocity = fireboltVelocity;
+            lightningboltBasic.velocity = fireboltVelocity;
 
             On.EntityStates.Mage.Weapon.Flamethrower.OnEnter += (orig, self) =>
             {
@@ -80,13 +80,13 @@ namespace Artificer2
                 // The jetpack hook reads this to keep from forcing sprint while flames are firing.
                 flamethrowerOn.Add(characterBody);
                 float maxModifiedDistance = 80f;
-                float attackSpeedCap = 0.15f;
+                float attackSpeedStep = 0.15f;
                 // Each 0.15 of attack speed above the base 1.0 counts as one step; below 1.0 the
                 // step count goes negative and the range shrinks under 30.
-                float currentAttackSpeedMinusCap = Convert.ToSingle((characterBody.attackSpeed - 1f) / attackSpeedCap);
+                float attackSpeedSteps = Convert.ToSingle((characterBody.attackSpeed - 1f) / attackSpeedStep);
                 // Range grows 20% per step: at attack speed 1.3 there are 2 steps, so 30 * 1.2^2 =
                 // 43.2 units.
-                self.maxDistance = Convert.ToSingle(self.maxDistance * Math.Pow(1.2f, currentAttackSpeedMinusCap));
+                self.maxDistance = Convert.ToSingle(self.maxDistance * Math.Pow(1.2f, attackSpeedSteps));
                 if (self.maxDistance > maxModifiedDistance)
                 {
                     self.maxDistance = maxModifiedDistance;
@@ -134,7 +134,7 @@ namespace Artificer2
                     characterBody.GetComponent<CharacterMotor>().airControl = 1;
                     // The timer covers the dash and then the cooldown: 1 + 2 = 3 seconds. The dash
                     // runs while the timer is 3 down to 2.
-                    airDodgeTimer[characterBody] = airDodgeDudration + airDodgeCooldown;
+                    airDodgeTimer[characterBody] = airDodgeDuration + airDodgeCooldown;
                 }
 
                 orig(self);
@@ -172,7 +172,7 @@ namespace Artificer2
                             // The push fades linearly from 3x move speed to zero over the dash.
                             // Halfway, at timer 2.5, it is 3 * 0.5 = 1.5x move speed along the
                             // input direction.
-                            self.GetComponent<CharacterMotor>().rootMotion += 3f * ((airDodgeTimer[self] - airDodgeCooldown) / airDodgeDudration) * dodgeDirection * moveSpeedStat[self] * Time.fixedDeltaTime;
+                            self.GetComponent<CharacterMotor>().rootMotion += 3f * ((airDodgeTimer[self] - airDodgeCooldown) / airDodgeDuration) * dodgeDirection * moveSpeedStat[self] * Time.fixedDeltaTime;
                         }
                         else
                         {
@@ -313,13 +313,11 @@ namespace Artificer2
         /// </summary>
         private void RegisterNovaBomb2()
         {
-            GameObject mageLightningBombProjectileGhost = Resources.Load<GameObject>("prefabs/projectiles/MageLightningBombProjectile");
-            GameObject mageLightningBombProjectile = Resources.Load<GameObject>("prefabs/projectileghosts/MageLightningBombGhost");
+            GameObject mageLightningBombProjectile = Resources.Load<GameObject>("prefabs/projectiles/MageLightningBombProjectile");
+            GameObject mageLightningBombProjectileGhost = Resources.Load<GameObject>("prefabs/projectileghosts/MageLightningBombGhost");
 
-            // The clone given the projectile name is loaded from the projectile path, and the one
-            // given the ghost name is loaded from the ghost path.
-            mageLightningBombClone = PrefabAPI.InstantiateClone(mageLightningBombProjectileGhost, "mageLightningBombClone");
-            mageLightningBombGhostClone = PrefabAPI.InstantiateClone(mageLightningBombProjectile, "mageLightningBombGhostClone");
+            mageLightningBombClone = PrefabAPI.InstantiateClone(mageLightningBombProjectile, "mageLightningBombClone");
+            mageLightningBombGhostClone = PrefabAPI.InstantiateClone(mageLightningBombProjectileGhost, "mageLightningBombGhostClone");
 
             mageLightningBombClone.GetComponent<ProjectileSimple>().velocity = 30f;
             // An anti-gravity coefficient of 1 cancels gravity, so the slow bomb flies straight.
