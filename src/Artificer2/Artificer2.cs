@@ -83,7 +83,7 @@ namespace Artificer2
                 float attackSpeedStep = 0.15f;
                 // Each 0.15 of attack speed above the base 1.0 counts as one step; below 1.0 the
                 // step count goes negative and the range shrinks under 30.
-                float attackSpeedSteps = Convert.ToSingle((characterBody.attackSpeed - 1f) / attackSpeedStep);
+                float attackSpeedSteps = (characterBody.attackSpeed - 1f) / attackSpeedStep;
                 // Range grows 20% per step: at attack speed 1.3 there are 2 steps, so 30 * 1.2^2 =
                 // 43.2 units.
                 self.maxDistance = Convert.ToSingle(self.maxDistance * Math.Pow(1.2f, attackSpeedSteps));
@@ -189,10 +189,9 @@ namespace Artificer2
                             }
                             if (!self.HasBuff(airDodgeCDBuffIndex))
                             {
-                                // The cooldown debuff lasts 2 seconds, the same as
-                                // airDodgeCooldown. That debuff, not the timer, is what blocks the
-                                // next dash.
-                                self.AddTimedBuff(airDodgeCDBuffIndex, 2f);
+                                // The cooldown debuff lasts airDodgeCooldown. That debuff, not the
+                                // timer, is what blocks the next dash.
+                                self.AddTimedBuff(airDodgeCDBuffIndex, airDodgeCooldown);
                             }
                         }
                     }
@@ -246,8 +245,8 @@ namespace Artificer2
             mageIceBombGhostClone = PrefabAPI.InstantiateClone(mageIceBombProjectileGhost, "mageIceBombGhostClone");
 
             mageIceBombClone.GetComponent<ProjectileSimple>().velocity = 150f;
-            // Setting the damage type to zero clears whatever the original projectile carried.
-            mageIceBombClone.GetComponent<ProjectileDamage>().damageType = 0;
+            // Setting the damage type to Generic clears whatever the original projectile carried.
+            mageIceBombClone.GetComponent<ProjectileDamage>().damageType = DamageType.Generic;
             mageIceBombClone.GetComponent<ProjectileController>().ghostPrefab = mageIceBombGhostClone;
 
             // The ghost is shrunk on x and y but keeps its length on z.

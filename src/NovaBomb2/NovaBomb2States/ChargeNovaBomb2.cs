@@ -72,7 +72,7 @@ namespace NovaBomb2.NovaBomb2States
                 }
             }
             base.PlayAnimation("Gesture, Additive", "ChargeNovaBomb", "ChargeNovaBomb.playbackRate", this.duration);
-            this.loopSoundInstanceId = Util.PlayScaledSound("Play_mage_m2_charge", base.gameObject, this.attackSpeedStat);
+            this.loopSoundInstanceId = Util.PlayScaledSound(ChargeNovaBomb2.chargeSoundString, base.gameObject, this.attackSpeedStat);
             this.defaultCrosshairPrefab = base.characterBody.crosshairPrefab;
             // Aim mode outlasts the charge by 2 s, which covers the throw that follows.
             base.StartAimMode(this.duration + 2f, false);
