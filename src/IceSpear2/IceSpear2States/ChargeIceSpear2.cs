@@ -45,11 +45,11 @@ namespace IceSpear2.IceSpear2States
             childLocator = GetModelChildLocator();
             if (childLocator)
             {
-                var MuzzleFlash1 = childLocator.FindChild("MuzzleCenter");
-                if (MuzzleFlash1 && mageIceSpearEffectClone)
+                var muzzle = childLocator.FindChild("MuzzleCenter");
+                if (muzzle && mageIceSpearEffectClone)
                 {
-                    chargeEffectInstance = Object.Instantiate(mageIceSpearEffectClone, MuzzleFlash1.position, MuzzleFlash1.rotation);
-                    chargeEffectInstance.transform.parent = MuzzleFlash1;
+                    chargeEffectInstance = Object.Instantiate(mageIceSpearEffectClone, muzzle.position, muzzle.rotation);
+                    chargeEffectInstance.transform.parent = muzzle;
                     // The first spear sits 1.5 units to the right of the muzzle. The later ones
                     // sit above and below it.
                     chargeEffectInstance.transform.localPosition += Vector3.right * 1.5f;
@@ -111,22 +111,22 @@ namespace IceSpear2.IceSpear2States
             // spear appears one tick after its threshold.
             if(charge >= 0.5f && !chargeEffectInstance1)
             {
-                var MuzzleFlash1 = childLocator.FindChild("MuzzleCenter");
-                if (MuzzleFlash1 && mageIceSpearEffectClone)
+                var muzzle = childLocator.FindChild("MuzzleCenter");
+                if (muzzle && mageIceSpearEffectClone)
                 {
-                    chargeEffectInstance1 = Object.Instantiate(mageIceSpearEffectClone, MuzzleFlash1.position, MuzzleFlash1.rotation);
-                    chargeEffectInstance1.transform.parent = MuzzleFlash1;
+                    chargeEffectInstance1 = Object.Instantiate(mageIceSpearEffectClone, muzzle.position, muzzle.rotation);
+                    chargeEffectInstance1.transform.parent = muzzle;
                     chargeEffectInstance1.transform.localPosition += Vector3.up * 0.7f;
                     chargeEffectInstance1.transform.localPosition += Vector3.right * 1.15f;
                 }
             }
             if (charge >= 0.99f && !chargeEffectInstance2)
             {
-                var MuzzleFlash1 = childLocator.FindChild("MuzzleCenter");
-                if (MuzzleFlash1 && mageIceSpearEffectClone)
+                var muzzle = childLocator.FindChild("MuzzleCenter");
+                if (muzzle && mageIceSpearEffectClone)
                 {
-                    chargeEffectInstance2 = Object.Instantiate(mageIceSpearEffectClone, MuzzleFlash1.position, MuzzleFlash1.rotation);
-                    chargeEffectInstance2.transform.parent = MuzzleFlash1;
+                    chargeEffectInstance2 = Object.Instantiate(mageIceSpearEffectClone, muzzle.position, muzzle.rotation);
+                    chargeEffectInstance2.transform.parent = muzzle;
                     chargeEffectInstance2.transform.localPosition += Vector3.down * 0.7f;
                     chargeEffectInstance2.transform.localPosition += Vector3.right * 1.15f;
                 }

@@ -63,12 +63,12 @@ namespace NovaBomb2.NovaBomb2States
             childLocator = GetModelChildLocator();
             if (childLocator)
             {
-                var MuzzleFlash1 = childLocator.FindChild("MuzzleBetween");
-                if (MuzzleFlash1 && mageLightningBombEffectClone)
+                var muzzle = childLocator.FindChild("MuzzleBetween");
+                if (muzzle && mageLightningBombEffectClone)
                 {
                     // Parented to the muzzle so the effect follows the hand while charging.
-                    chargeEffectInstance = Object.Instantiate(mageLightningBombEffectClone, MuzzleFlash1.position, MuzzleFlash1.rotation);
-                    chargeEffectInstance.transform.parent = MuzzleFlash1;
+                    chargeEffectInstance = Object.Instantiate(mageLightningBombEffectClone, muzzle.position, muzzle.rotation);
+                    chargeEffectInstance.transform.parent = muzzle;
                 }
             }
             base.PlayAnimation("Gesture, Additive", "ChargeNovaBomb", "ChargeNovaBomb.playbackRate", this.duration);
@@ -145,7 +145,7 @@ namespace NovaBomb2.NovaBomb2States
                 }
             }
 
-            var fireFrequency = 0.15f;
+            var fireInterval = 0.15f;
 
             // The timer starts at 0, so the first strike fires on the first tick. Adding the
             // interval rather than resetting keeps the 0.15 s cadence when a tick overshoots.
@@ -154,12 +154,12 @@ namespace NovaBomb2.NovaBomb2States
             childLocator = GetModelChildLocator();
             if (childLocator)
             {
-                var MuzzleFlash1 = childLocator.FindChild("MuzzleBetween");
+                var muzzle = childLocator.FindChild("MuzzleBetween");
 
                 if (attackTimer <= 0f)
                 {
-                    attackTimer += fireFrequency;
-                    Vector3 vector = MuzzleFlash1.position + Vector3.up * -0.5f;
+                    attackTimer += fireInterval;
+                    Vector3 orbOrigin = muzzle.position + Vector3.up * -0.5f;
                     // Set up.
                     LightningOrb lightningOrb = new LightningOrb
                     {
@@ -171,7 +171,7 @@ namespace NovaBomb2.NovaBomb2States
                         isCrit = characterBody.RollCrit(),
                         damageType = Util.CheckRoll(beamStunChance, characterBody.master) ? DamageType.Stun1s : DamageType.Generic,
                         damageColorIndex = DamageColorIndex.Default,
-                        origin = vector,
+                        origin = orbOrigin,
                         bouncesRemaining = 0,
                         lightningType = LightningOrb.LightningType.Ukulele,
                         procCoefficient = 1,
